@@ -87,6 +87,11 @@ public class AsyncMobileRequestTests
         Assert.Equal("1002 3002:Eve:file:///eve.jpg Success", got);
     }
 
+    private static string Photo(Bitmap photo, int i, AmrResult r)
+    {
+        return (photo == null ? "null" : photo.Width.ToString()) + " " + i + " " + r;
+    }
+
     private Uri Jpeg(string name, int width)
     {
         string path = Path.Combine(dir, name);
@@ -100,7 +105,7 @@ public class AsyncMobileRequestTests
     {
         List<string> got = new List<string>();
         amr.NewRequest(MobileReqType.GetUserPhotos, new Collection<Uri> { Jpeg("a.jpg", 20), Jpeg("b.jpg", 30) },
-            new GetUserPhotosDelegate((photo, i, r) => got.Add((photo == null ? "null" : photo.Width.ToString()) + " " + i + " " + r)));
+            new GetUserPhotosDelegate((photo, i, r) => got.Add(Photo(photo, i, r))));
         Assert.Equal(MobileReqStatus.Done, Wait());
         Assert.Equal(new[] { "20 0 Success", "30 1 Success", "null 2 Success" }, got);
     }
@@ -110,7 +115,7 @@ public class AsyncMobileRequestTests
     {
         List<string> got = new List<string>();
         amr.NewRequest(MobileReqType.GetFriendsFriendsPhotos, new Collection<Uri> { Jpeg("c.jpg", 40) },
-            new GetFriendsFriendsPhotosDelegate((photo, i, r) => got.Add((photo == null ? "null" : photo.Width.ToString()) + " " + i + " " + r)));
+            new GetFriendsFriendsPhotosDelegate((photo, i, r) => got.Add(Photo(photo, i, r))));
         Wait();
         Assert.Equal(new[] { "40 0 Success", "null 1 Success" }, got);
     }
@@ -129,8 +134,8 @@ public class AsyncMobileRequestTests
             List<string> got = new List<string>();
             amr.NewRequest(MobileReqType.GetUserPhotos, new Collection<Uri>(c.Item1), new GetUserPhotosDelegate((photo, i, r) =>
             {
-                // Mono's Bitmap decodes on first use: a non-image fails at photo.Width, in the request thread
-                got.Add((photo == null ? "null" : photo.Width.ToString()) + " " + i + " " + r);
+                // Mono's Bitmap decodes on first use: a non-image fails at photo.Width in Photo, in the request thread
+                got.Add(Photo(photo, i, r));
                 if (photo != null)
                     amr.AbortReq(Thread.CurrentThread);
             }));
