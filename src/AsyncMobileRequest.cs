@@ -276,6 +276,25 @@ namespace SkyBook
         private void NewRequestThread()
         {
             MobileReqType mrt = reqType;
+            // this request's own parameters and callbacks, read before the next NewRequest may set them
+            Collection<Uri> uris = this.uris;
+            int ffPageNum = this.ffPageNum;
+            int inboxPageNum = this.inboxPageNum;
+            int wallPageNum = this.wallPageNum;
+            string wallUid = this.wallUid;
+            string newStatus = this.newStatus;
+            string ffUid = this.ffUid;
+            bool forceUpdate = this.forceUpdate;
+            FMSSetStatusDelegate SetStatusCallback = this.SetStatusCallback;
+            GetFriendRequestsDelegate GetFriendRequestsCallback = this.GetFriendRequestsCallback;
+            GetUpdatedFriendsDelegate GetUpdatedFriendsCallback = this.GetUpdatedFriendsCallback;
+            GetFriendsFriendsDelegate GetFriendsFriendsCallback = this.GetFriendsFriendsCallback;
+            GetUserPhotosDelegate GetUserPhotosCallback = this.GetUserPhotosCallback;
+            GetFriendsFriendsPhotosDelegate GetFriendsFriendsPhotosCallback = this.GetFriendsFriendsPhotosCallback;
+            GetInboxDelegate GetInboxCallback = this.GetInboxCallback;
+            GetWallDelegate GetWallCallback = this.GetWallCallback;
+            GetPokesDelegate GetPokesCallback = this.GetPokesCallback;
+            GetS2FverDelegate GetS2FverCallback = this.GetS2FverCallback;
 
             threadStarted = true;
 

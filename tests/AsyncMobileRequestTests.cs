@@ -121,6 +121,22 @@ public class AsyncMobileRequestTests
     }
 
     [Fact]
+    public void ASecondRequestLeavesTheFirstItsCallback()
+    {
+        List<string> first = new List<string>(), second = new List<string>();
+        ManualResetEvent issued = new ManualResetEvent(false);
+        amr.NewRequest(MobileReqType.GetUserPhotos, new Collection<Uri> { Jpeg("f.jpg", 20), Jpeg("g.jpg", 30) },
+            new GetUserPhotosDelegate((photo, i, r) => { issued.WaitOne(5000); first.Add(Photo(photo, i, r)); }));
+        amr.NewRequest(MobileReqType.GetUserPhotos, new Collection<Uri> { Jpeg("h.jpg", 40) },
+            new GetUserPhotosDelegate((photo, i, r) => second.Add(Photo(photo, i, r))));
+        issued.Set();
+        for (int n = 0; n < 200 && first.Count + second.Count < 5; n++)
+            Thread.Sleep(50);
+        Assert.Equal(new[] { "20 0 Success", "30 1 Success", "null 2 Success" }, first);
+        Assert.Equal(new[] { "40 0 Success", "null 1 Success" }, second);
+    }
+
+    [Fact]
     public void PhotoFailuresReachTheCallbackAndTheRequestFails()
     {
         string notImage = Path.Combine(dir, "note.jpg");
