@@ -345,39 +345,43 @@ namespace SkyBook
                 }
                 else if (mrt == MobileReqType.GetUserPhotos)
                 {
-                    WebClient client = new WebClient();
-                    int i = 0;
-
-                    foreach (Uri u in uris)
+                    using (WebClient client = new WebClient())
                     {
-                        Byte[] imagebytes = client.DownloadData(u);
-                        using (MemoryStream memoryStream = new MemoryStream(imagebytes ,0 ,imagebytes.Length))
+                        int i = 0;
+
+                        foreach (Uri u in uris)
                         {
+                            Byte[] imagebytes = client.DownloadData(u);
+                            // the Bitmap reads from the stream's start, and from the stream for as long as it lives
+                            MemoryStream memoryStream = new MemoryStream(imagebytes ,0 ,imagebytes.Length);
                             memoryStream.Write(imagebytes, 0, imagebytes.Length);
+                            memoryStream.Position = 0;
                             GetUserPhotosCallback(new Bitmap(memoryStream), i, AmrResult.Success);
+                            i++;
                         }
-                        i++;
+                        GetUserPhotosCallback(null, i, AmrResult.Success);
+                        downloadDone = true;
                     }
-                    GetUserPhotosCallback(null, i, AmrResult.Success);
-                    downloadDone = true;
                 }
                 else if (mrt == MobileReqType.GetFriendsFriendsPhotos)
                 {
-                    WebClient client = new WebClient();
-                    int i = 0;
-
-                    foreach (Uri u in uris)
+                    using (WebClient client = new WebClient())
                     {
-                        Byte[] imagebytes = client.DownloadData(u);
-                        using (MemoryStream memoryStream = new MemoryStream(imagebytes, 0, imagebytes.Length))
+                        int i = 0;
+
+                        foreach (Uri u in uris)
                         {
+                            Byte[] imagebytes = client.DownloadData(u);
+                            // the Bitmap reads from the stream's start, and from the stream for as long as it lives
+                            MemoryStream memoryStream = new MemoryStream(imagebytes, 0, imagebytes.Length);
                             memoryStream.Write(imagebytes, 0, imagebytes.Length);
+                            memoryStream.Position = 0;
                             GetFriendsFriendsPhotosCallback(new Bitmap(memoryStream), i, AmrResult.Success);
+                            i++;
                         }
-                        i++;
+                        GetFriendsFriendsPhotosCallback(null, i, AmrResult.Success);
+                        downloadDone = true;
                     }
-                    GetFriendsFriendsPhotosCallback(null, i, AmrResult.Success);
-                    downloadDone = true;
                 }
                 else if (mrt == MobileReqType.GetInbox)
                 {
