@@ -409,11 +409,13 @@ namespace SkyBook
                 }
                 else if (mrt == MobileReqType.GetS2Fver)
                 {
-                    WebClient client = new WebClient();
-                    Byte[] body = client.DownloadData(new Uri(bak.ints.ftmsgtohtml.do_gets()));
-                    string result = Encoding.GetEncoding(bak.ints.ftmsgtohtml.do_ge()).GetString(body, 0, 3);
-                    GetS2FverCallback(result, AmrResult.Success);
-                    downloadDone = true;
+                    using (WebClient client = new WebClient())
+                    {
+                        Byte[] body = client.DownloadData(new Uri(bak.ints.ftmsgtohtml.do_gets()));
+                        string result = Encoding.GetEncoding(bak.ints.ftmsgtohtml.do_ge()).GetString(body, 0, 3);
+                        GetS2FverCallback(result, AmrResult.Success);
+                        downloadDone = true;
+                    }
                 }
             }
             catch (System.Net.WebException)

@@ -158,7 +158,10 @@ namespace SkyBook
                 }
 
                 string newPath = path + ".jpg";
-                OpenNETCF.Drawing.Imaging.ImageUtils.IBitmapImageToBitmap(resized).Save(newPath, ImageFormat.Jpeg);
+                using (Bitmap saved = OpenNETCF.Drawing.Imaging.ImageUtils.IBitmapImageToBitmap(resized))
+                {
+                    saved.Save(newPath, ImageFormat.Jpeg);
+                }
                 return new FileInfo(newPath);
             }
             else
