@@ -1,5 +1,4 @@
 using System.Windows.Forms;
-using OpenNETCF.Windows.Forms;
 namespace SkyBook
 {
     public class MyControl : UserControl

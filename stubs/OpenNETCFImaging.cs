@@ -3,10 +3,6 @@
 using System.Drawing;
 using System.IO;
 
-namespace OpenNETCF.Windows.Forms
-{
-}
-
 namespace OpenNETCF.Drawing.Imaging
 {
     /// <summary>
