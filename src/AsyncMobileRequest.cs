@@ -312,7 +312,7 @@ namespace SkyBook
                 }
                 else if (mrt == MobileReqType.GetUpdatedFriends)
                 {
-                    Collection<User> users = new Collection<User>();
+                    Collection<User> users;
 
                     Collection<String> uids = fms.GetUpdatedFriends(0);
 

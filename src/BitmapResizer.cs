@@ -112,7 +112,7 @@ namespace SkyBook
                 return null;
             }
 
-            factory.CreateBitmapFromImage(image, (uint)size.Width, (uint)(size.Height), ii.PixelFormat, OpenNETCF.Drawing.Imaging.InterpolationHint.Default, out thumb);
+            factory.CreateBitmapFromImage(image, (uint)size.Width, (uint)size.Height, ii.PixelFormat, OpenNETCF.Drawing.Imaging.InterpolationHint.Default, out thumb);
             return OpenNETCF.Drawing.Imaging.ImageUtils.IBitmapImageToBitmap(thumb);
         }
 
@@ -135,21 +135,21 @@ namespace SkyBook
                 return null;
             }
 
-            if (ii.Width > (int)((float)(size.Width) * 1.2) || ii.Height > (int)((float)(size.Height) * 1.2))
+            if (ii.Width > (int)(size.Width * 1.2) || ii.Height > (int)(size.Height * 1.2))
             {
 
                 //resize the image but keep the appect ratio
-                float tnAspect = (float)ii.Width / (float)ii.Height; //keep the aspect ratio 
+                float tnAspect = (float)ii.Width / ii.Height; //keep the aspect ratio 
 
                 try
                 {
                     if (tnAspect > 1)
                     {
-                        factory.CreateBitmapFromImage(image, (uint)size.Width, (uint)((float)size.Width / tnAspect), ii.PixelFormat, OpenNETCF.Drawing.Imaging.InterpolationHint.Default, out resized);
+                        factory.CreateBitmapFromImage(image, (uint)size.Width, (uint)(size.Width / tnAspect), ii.PixelFormat, OpenNETCF.Drawing.Imaging.InterpolationHint.Default, out resized);
                     }
                     else
                     {
-                        factory.CreateBitmapFromImage(image, (uint)(tnAspect * (float)size.Height), (uint)size.Height, ii.PixelFormat, OpenNETCF.Drawing.Imaging.InterpolationHint.Default, out resized);
+                        factory.CreateBitmapFromImage(image, (uint)(tnAspect * size.Height), (uint)size.Height, ii.PixelFormat, OpenNETCF.Drawing.Imaging.InterpolationHint.Default, out resized);
                     }
                 }
                 catch
